@@ -110,7 +110,7 @@ namespace JaldeMex.SutBrick
             bool result = false;
 
             string SutUploadAllowed = "False";
-            string keyPath = "SOFTWARE\\JaldeMex\\Operation Advisor";
+            string keyPath = "HKEY_LOCAL_MACHINE\\SOFTWARE\\JaldeMex\\Operation Advisor";
             string valueName = "EnableImprovementProgram";
             try
             {
