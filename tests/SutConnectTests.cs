@@ -15,7 +15,7 @@ namespace JaldeMex.SutBrick.Tests
             {
                 string message;
                 Assert.False(sut.PingService(out message));
-                Assert.False(string.IsNullOrEmpty(message));
+                Assert.Contains("SutService", message);
 
                 double value;
                 Assert.False(sut.GetProductValue(new GroupSelector { Name = "none" }, "missing", out value));

@@ -8,6 +8,7 @@ using System.IO.Pipes;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace System.ServiceModel
@@ -53,16 +54,27 @@ namespace System.ServiceModel
         void Abort();
     }
 
+    // Serializable, as the proxy hands exceptions back to the caller by serializing them.
+    [Serializable]
     public class CommunicationException : Exception
     {
         public CommunicationException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        protected CommunicationException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
     }
 
+    [Serializable]
     public class FaultException : CommunicationException
     {
         public FaultException(string reason) : base(reason, null)
+        {
+        }
+
+        protected FaultException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
@@ -121,7 +133,7 @@ namespace System.ServiceModel
                     reply = (object[])formatter.Deserialize(pipe);
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is TimeoutException || ex is Runtime.Serialization.SerializationException)
+            catch (Exception ex) when (ex is IOException || ex is TimeoutException || ex is SerializationException)
             {
                 return new ReturnMessage(new CommunicationException("No service answers at " + address.Uri + ": " + ex.Message, ex), call);
             }
