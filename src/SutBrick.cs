@@ -60,6 +60,8 @@ namespace JaldeMex.SutBrick
             }
         }
 
+        private static readonly object RegistryUpdateLock = new object();
+
         // HKEY_LOCAL_MACHINE\SOFTWARE\JaldeMex\Operation Advisor\EnableImprovementProgram
         // "false"이면 자료 업로드하지 않음.
 
@@ -68,27 +70,32 @@ namespace JaldeMex.SutBrick
         // InformClients == true라면, 클라이언트(통신 라이브러리를 사용하는 프로그램)에게 변화를 알려줌.
         internal static void RegistryUpdate(bool informClients = true)
         {
-            bool prevUploadAllowed = IsSutUploadAllowed;
-            IsSutUploadAllowed = GetRegistryValue();
-
-            // The event is raised only on an actual change. Handler exceptions are logged here and
-            // do not reach the worker loop that calls this.
-            if (informClients == true && IsSutUploadAllowed != prevUploadAllowed)
+            // Every SutConnect worker calls this, so one caller at a time reads, compares and
+            // reports, and each flip is reported once.
+            lock (RegistryUpdateLock)
             {
-                // Copied to a local so a concurrent unsubscribe cannot null the field between the
-                // check and the call.
-                EventHandler<SutUploadAllowedChangedEventArgs> handler = _SutUploadAllowedChanged;
-                try
+                bool prevUploadAllowed = IsSutUploadAllowed;
+                IsSutUploadAllowed = GetRegistryValue();
+
+                // The event is raised only on an actual change. Handler exceptions are logged here and
+                // do not reach the worker loop that calls this.
+                if (informClients == true && IsSutUploadAllowed != prevUploadAllowed)
                 {
-                    if (handler != null)
+                    // Copied to a local so a concurrent unsubscribe cannot null the field between the
+                    // check and the call.
+                    EventHandler<SutUploadAllowedChangedEventArgs> handler = _SutUploadAllowedChanged;
+                    try
                     {
-                        // Sender is null because the watcher is static.
-                        handler(null, new SutUploadAllowedChangedEventArgs(IsSutUploadAllowed));
+                        if (handler != null)
+                        {
+                            // Sender is null because the watcher is static.
+                            handler(null, new SutUploadAllowedChangedEventArgs(IsSutUploadAllowed));
+                        }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Serilog.Log.Error(ex, "서버에 IP 값이 바뀌었음을 알려주는 부분에서 예외");
+                    catch (Exception ex)
+                    {
+                        Serilog.Log.Error(ex, "서버에 IP 값이 바뀌었음을 알려주는 부분에서 예외");
+                    }
                 }
             }
         }
@@ -392,7 +399,12 @@ namespace JaldeMex.SutBrick
 
         public void ResetServiceProxy()
         {
-            _proxy = null;
+            // The dropped channel is aborted, so a failed one does not keep its pipe open.
+            IClientChannel channel = System.Threading.Interlocked.Exchange(ref _proxy, null) as IClientChannel;
+            if (channel != null)
+            {
+                channel.Abort();
+            }
         }
 
         //
@@ -412,7 +424,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "어플 값 관련 11");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -435,7 +447,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "String값 가져오기 10");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -455,7 +467,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "가져오기 프로덕트 카운터9");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -476,7 +488,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "가져오기 프로덕트 min/max/avg 12");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -496,7 +508,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "가져오기 프로덕트 값 9");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -516,7 +528,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "가져오기 프로덕트 값 10");
-                    _proxy = null;    // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();    // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
             return result;
@@ -544,7 +556,7 @@ namespace JaldeMex.SutBrick
                 {
                     Serilog.Log.Error(ex, "Ping에서 통신 오류 9");
                     errorMessage = ex.Message;
-                    _proxy = null;  // 통신 예외 발생시 프록시 강제 닫기
+                    ResetServiceProxy();  // 통신 예외 발생시 프록시 강제 닫기
                 }
             }
 
@@ -668,8 +680,13 @@ namespace JaldeMex.SutBrick
                         }
                         // Wait 5 s between the first 10 attempts (about 50 s in all), then 60 s
                         // each. There is no attempt limit, so the worker stays on this item until
-                        // it goes through.
+                        // it goes through or Dispose stops the worker.
                         System.Threading.Thread.Sleep(errorCount <= 10 ? 5000 : 60000);
+                        if (BackgroundWorkerWorking == false)
+                        {
+                            // Dispose stopped the worker, so the item is given up.
+                            break;
+                        }
                     }
                     else
                     {
