@@ -33,30 +33,30 @@ namespace JaldeMex.SutBrick
         {
             add
             {
-                EventHandler<SutUploadAllowedChangedEventArgs> eh;
+                EventHandler<SutUploadAllowedChangedEventArgs> expected;
                 // Lock-free add. Combine builds a new delegate list, and CompareExchange stores it
                 // only if no other thread changed the field in between; otherwise the loop retries
                 // with the newer list.
-                EventHandler<SutUploadAllowedChangedEventArgs> eh2 = _SutUploadAllowedChanged;
+                EventHandler<SutUploadAllowedChangedEventArgs> current = _SutUploadAllowedChanged;
                 do
                 {
-                    eh = eh2;
-                    EventHandler<SutUploadAllowedChangedEventArgs> eh3 = (EventHandler<SutUploadAllowedChangedEventArgs>)Delegate.Combine(eh, value);
-                    eh2 = System.Threading.Interlocked.CompareExchange<EventHandler<SutUploadAllowedChangedEventArgs>>(ref _SutUploadAllowedChanged, eh3, eh);
-                } while (eh2 != eh);
+                    expected = current;
+                    EventHandler<SutUploadAllowedChangedEventArgs> updated = (EventHandler<SutUploadAllowedChangedEventArgs>)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _SutUploadAllowedChanged, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                EventHandler<SutUploadAllowedChangedEventArgs> eh;
+                EventHandler<SutUploadAllowedChangedEventArgs> expected;
                 // Same lock-free loop as add, using Remove. Removing a handler that was never
                 // added leaves the list unchanged.
-                EventHandler<SutUploadAllowedChangedEventArgs> eh2 = _SutUploadAllowedChanged;
+                EventHandler<SutUploadAllowedChangedEventArgs> current = _SutUploadAllowedChanged;
                 do
                 {
-                    eh = eh2;
-                    EventHandler<SutUploadAllowedChangedEventArgs> eh3 = (EventHandler<SutUploadAllowedChangedEventArgs>)Delegate.Remove(eh, value);
-                    eh2 = System.Threading.Interlocked.CompareExchange<EventHandler<SutUploadAllowedChangedEventArgs>>(ref _SutUploadAllowedChanged, eh3, eh);
-                } while (eh2 != eh);
+                    expected = current;
+                    EventHandler<SutUploadAllowedChangedEventArgs> updated = (EventHandler<SutUploadAllowedChangedEventArgs>)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _SutUploadAllowedChanged, updated, expected);
+                } while (current != expected);
             }
         }
 
