@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.ServiceModel;
 using Microsoft.Win32;
 using JaldeMex.SutContracts;
-using System.Runtime.CompilerServices;
 
 namespace JaldeMex.SutBrick
 {
@@ -598,7 +597,7 @@ namespace JaldeMex.SutBrick
         void WorkerThread_DoWork(object sender, DoWorkEventArgs e)
         {
             // MinValue makes the first pass of the loop read the registry at once.
-            DateTime WpmLastRefreshTimePoint = DateTime.MinValue;
+            DateTime registryLastRefreshTimePoint = DateTime.MinValue;
             while (BackgroundWorkerWorking)
             {
                 QueueItems item = null;
@@ -631,9 +630,9 @@ namespace JaldeMex.SutBrick
                 }
 
                 // 20초마다 레지스트리 상태를 확인함.
-                if ((DateTime.Now - WpmLastRefreshTimePoint).TotalSeconds >= 20.0)
+                if ((DateTime.Now - registryLastRefreshTimePoint).TotalSeconds >= 20.0)
                 {
-                    WpmLastRefreshTimePoint = DateTime.Now;
+                    registryLastRefreshTimePoint = DateTime.Now;
                     ImprovementProgramWatcher.RegistryUpdate();
                 }
             }
