@@ -638,8 +638,8 @@ namespace JaldeMex.SutBrick
             }
         }
 
-        // InformClientWhenFailed : 일반적으로 true이며 큐에 있는 값을 서비스로 전송할 때 실패시 재시도
-        void SendItemToService(QueueItems item, bool InformClientWhenFailed)
+        // RetryWhenFailed : 일반적으로 true이며 큐에 있는 값을 서비스로 전송할 때 실패시 재시도
+        void SendItemToService(QueueItems item, bool RetryWhenFailed)
         {
             // Checked again here because the setting may have changed since the item was dequeued.
             // FlushQueue also calls this without the worker's own check.
@@ -661,7 +661,7 @@ namespace JaldeMex.SutBrick
                 success_queue_item_to_service = item.SetQueueItemOnService();
                 if (success_queue_item_to_service == false)
                 {
-                    if (InformClientWhenFailed == true)
+                    if (RetryWhenFailed == true)
                     {
                         errorCount++;
 
@@ -689,7 +689,7 @@ namespace JaldeMex.SutBrick
                     }
                     else
                     {
-                        // With InformClientWhenFailed false, the item is dropped after one failed
+                        // With RetryWhenFailed false, the item is dropped after one failed
                         // attempt. FlushQueue relies on this to finish instead of blocking on
                         // retries.
                         Serilog.Log.Warning("FlushQueue()중이며 자료 보내기 실패하여 큐를 포기함.");
