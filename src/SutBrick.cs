@@ -322,8 +322,8 @@ namespace JaldeMex.SutBrick
     {
         bool disposed = false;
         /// <summary>
-        /// Cleared by Dispose. The worker notices it only at its next loop pass, which may be after
-        /// a long retry wait.
+        /// Cleared by Dispose. The worker notices it at its next loop pass or after its current
+        /// retry wait, which may be up to 60 s.
         /// </summary>
         bool BackgroundWorkerWorking = false;
         /// <summary>
